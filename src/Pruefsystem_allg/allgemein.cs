@@ -196,7 +196,7 @@ namespace Pruefsystem_allg
             {
                 // anhand der alten Einheit
                 // Berechne den Wert in SI einheit
-                wert = get_SI_einheit(wert, einheit);
+                wert = double.Parse(get_SI_value_einheit(wert, einheit).Item1);
 
                 // Lösche den Präfix der alten Einheit
                 try

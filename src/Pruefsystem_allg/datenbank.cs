@@ -476,16 +476,16 @@ namespace Pruefsystem_allg
                 if (search_pattern == "")
                 {
                     if (modulbezeichnung != "")
-                        cmd = new MySqlCommand("SELECT * FROM produkt WHERE Modulbezeichnung = @Modulbezeichnung  ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT * FROM produkt WHERE Modulbezeichnung = @Modulbezeichnung  ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                     else
-                        cmd = new MySqlCommand("SELECT * FROM produkt  ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT * FROM produkt  ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                 }
                 else
                 {
                     if (modulbezeichnung != "")
-                        cmd = new MySqlCommand("SELECT * FROM produkt WHERE Modulbezeichnung = @Modulbezeichnung AND " + search_pattern + "ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT * FROM produkt WHERE Modulbezeichnung = @Modulbezeichnung AND " + search_pattern + "ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                     else
-                        cmd = new MySqlCommand("SELECT * FROM produkt" + search_pattern + "ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT * FROM produkt" + search_pattern + "ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                 }
 
                 cmd.Parameters.AddWithValue("@Modulbezeichnung", modulbezeichnung.ToLower());
@@ -570,16 +570,16 @@ namespace Pruefsystem_allg
                 if (search_pattern == "")
                 {
                     if (modulbezeichnung != "")
-                        cmd = new MySqlCommand("SELECT pr.*, erg.* FROM produkt as pr, ergebnis as erg  WHERE pr.Testid = erg.Testid AND Modulbezeichnung = @Modulbezeichnung  ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT pr.*, erg.* FROM produkt as pr, ergebnis as erg  WHERE pr.Testid = erg.Testid AND Modulbezeichnung = @Modulbezeichnung  ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                     else
-                        cmd = new MySqlCommand("SELECT pr.*, erg.*  FROM produkt as pr, ergebnis as erg WHERE pr.Testid = erg.Testid ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT pr.*, erg.*  FROM produkt as pr, ergebnis as erg WHERE pr.Testid = erg.Testid ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                 }
                 else
                 {
                     if (modulbezeichnung != "")
-                        cmd = new MySqlCommand("SELECT pr.*, erg.*  FROM produkt as pr, ergebnis as erg  WHERE pr.Testid = erg.Testid AND  Modulbezeichnung = @Modulbezeichnung AND " + search_pattern + "ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT pr.*, erg.*  FROM produkt as pr, ergebnis as erg  WHERE pr.Testid = erg.Testid AND  Modulbezeichnung = @Modulbezeichnung AND " + search_pattern + "ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                     else
-                        cmd = new MySqlCommand("SELECT pr.*, erg.*  FROM produkt as pr, ergebnis as erg" + search_pattern + " AND pr.Testid = erg.Testid ORDER BY \"Date_Time\" " + sortierung(reihenfolge) + " ", conn);
+                        cmd = new MySqlCommand("SELECT pr.*, erg.*  FROM produkt as pr, ergebnis as erg" + search_pattern + " AND pr.Testid = erg.Testid ORDER BY Date_Time " + sortierung(reihenfolge) + " ", conn);
                 }
 
                 cmd.Parameters.AddWithValue("@Modulbezeichnung", modulbezeichnung.ToLower());

@@ -72,7 +72,8 @@ namespace Pruefsystem_allg
         // WARTEFUNKTION
         public void sleep_do_events(int sleep)
         {
-            for (int i = 0; i < sleep; i++)
+            Stopwatch uhr = Stopwatch.StartNew();
+            while (uhr.ElapsedMilliseconds < sleep)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(1);
@@ -144,7 +145,7 @@ namespace Pruefsystem_allg
         // Prefix-Funktion
         public Tuple<String, String> get_SI_value_einheit(double wert, String einheit)
         {
-            if (einheit.Length == 2)
+            if (einheit.Length == 2 && "mµnKMG".IndexOf(einheit[0]) >= 0)
             {
                 if (einheit[0] == 'm')
                 {
@@ -201,7 +202,8 @@ namespace Pruefsystem_allg
                 // Lösche den Präfix der alten Einheit
                 try
                 {
-                    einheit = einheit[1].ToString();
+                    if (einheit.Length == 2 && "mµnKMG".IndexOf(einheit[0]) >= 0)
+                        einheit = einheit[1].ToString();
                 }
                 catch
                 {
@@ -394,8 +396,8 @@ namespace Pruefsystem_allg
             int wiederholungen;
 
             art = aktuelle_tol[1];
-            tol1 = double.Parse(aktuelle_tol[2].Replace('.', ','), NumberStyles.Any);
-            tol2 = double.Parse(aktuelle_tol[3].Replace('.', ','), NumberStyles.Any);
+            tol1 = double.Parse(aktuelle_tol[2].Replace('.', ','), NumberStyles.Any, CultureInfo.GetCultureInfo("de-DE"));
+            tol2 = double.Parse(aktuelle_tol[3].Replace('.', ','), NumberStyles.Any, CultureInfo.GetCultureInfo("de-DE"));
             wiederholungen = Convert.ToInt32(aktuelle_tol[4]);
 
             return new Tuple<string, double, double, int>(art, tol1, tol2, wiederholungen);
@@ -410,7 +412,7 @@ namespace Pruefsystem_allg
             double wert;
 
             name = aktuelle_param[0];
-            wert = double.Parse(aktuelle_param[1].Replace('.', ','), NumberStyles.Any);
+            wert = double.Parse(aktuelle_param[1].Replace('.', ','), NumberStyles.Any, CultureInfo.GetCultureInfo("de-DE"));
 
             return new Tuple<string, double>(name, wert);
         }
@@ -428,7 +430,7 @@ namespace Pruefsystem_allg
                     double wert;
 
                     name_z = aktuelle_param[0];
-                    wert = double.Parse(aktuelle_param[1].Replace('.', ','), NumberStyles.Any);
+                    wert = double.Parse(aktuelle_param[1].Replace('.', ','), NumberStyles.Any, CultureInfo.GetCultureInfo("de-DE"));
 
                     return new Tuple<string, double>(name_z, wert);
                 }

@@ -261,7 +261,7 @@ namespace Pruefsystem_allg
                 this.spalten_erg_img += "ergebnis_img_index serial NOT NULL,";
                 this.spalten_erg_img += "Testid VARCHAR(30),";
                 this.spalten_erg_img += "Beschreibung TEXT,";
-                this.spalten_erg_img += "Bild BLOB";
+                this.spalten_erg_img += "Bild MEDIUMBLOB";
 
 
                 // Index ist in MySQL Automatisch Integer
@@ -283,7 +283,7 @@ namespace Pruefsystem_allg
                 spalten_erg_img = spalten_erg_img.Replace("TEXT", "");
                 spalten_erg_img = spalten_erg_img.Replace("INT", "");
                 spalten_erg_img = spalten_erg_img.Replace(" BLOB(200)" ,"");
-                spalten_erg_img = spalten_erg_img.Replace(" BLOB", "");
+                spalten_erg_img = spalten_erg_img.Replace(" MEDIUMBLOB", "");
 
                 alg.add_debug_log("DATENBANK: create_erg_bilder_table() OK");
                 return true;
@@ -398,6 +398,7 @@ namespace Pruefsystem_allg
             using (var stream = new System.IO.MemoryStream())
             {
                 tmpbmp.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                tmpbmp.Dispose();
                 return stream.ToArray();
             }
         }
@@ -660,7 +661,7 @@ namespace Pruefsystem_allg
 
                 this.connect_to_DB();
 
-                string query = "SELECT * FROM ergebnis WHERE Testid = @Testid  ORDER BY \"INDEX\" ";
+                string query = "SELECT * FROM ergebnis WHERE Testid = @Testid  ORDER BY ergbnis_index ";
 
                 
                 

@@ -87,6 +87,7 @@ namespace DLL_Pruefsystem_allg.Tests
             alg.set_prefix(true);
             Assert.Equal("1,5 A", alg.FindePraefix(1500, "mA"));
             Assert.Equal("2 MV", alg.FindePraefix(2000, "KV"));
+            Assert.Equal("1,5 KHz", alg.FindePraefix(1500, "Hz"));
         }
 
         [Fact]
@@ -99,6 +100,7 @@ namespace DLL_Pruefsystem_allg.Tests
             Assert.Equal(new Tuple<String, String>("1,5", "A"), alg.get_SI_value_einheit(1500, "mA"));
             Assert.Equal(new Tuple<String, String>("2000", "V"), alg.get_SI_value_einheit(2, "KV"));
             Assert.Equal(new Tuple<String, String>("1,5", "V"), alg.get_SI_value_einheit(1.5, "V"));
+            Assert.Equal(new Tuple<String, String>("50", "Hz"), alg.get_SI_value_einheit(50, "Hz"));
         }
 
         [Fact]
@@ -111,6 +113,20 @@ namespace DLL_Pruefsystem_allg.Tests
             Assert.Equal(new Tuple<String, double>("Strom", 0.25), alg.get_paramter(parameter, 1));
             Assert.Equal(new Tuple<String, double>("Strom", 0.25), alg.get_paramter(parameter, "STROM"));
             Assert.Equal(new Tuple<String, double>("", -9999999), alg.get_paramter(parameter, "Frequenz"));
+
+            // auf einem Rechner mit Punkt als Dezimaltrenner
+            System.Globalization.CultureInfo kultur = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(new Tuple<String, double, double, int>("Spannung", 4.5, 5.5, 3), alg.get_toleranz(toleranzen, 0));
+                Assert.Equal(new Tuple<String, double>("Strom", 0.25), alg.get_paramter(parameter, 1));
+                Assert.Equal(new Tuple<String, double>("Strom", 0.25), alg.get_paramter(parameter, "strom"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = kultur;
+            }
         }
 
         [Fact]

@@ -113,6 +113,17 @@ namespace DLL_Pruefsystem_allg.Tests
             byte[] bild = (byte[])abfrage("SELECT Bild FROM " + db_name.ToLower() + ".ergebnis_img WHERE Testid = @p0", testid);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, bild.Take(2));
             Assert.Equal(new Size(20, 10), Image.FromStream(new MemoryStream(bild)).Size);
+
+            // ein Foto über 64 KB
+            var foto = new Bitmap(400, 300);
+            var zufall = new Random(1);
+            for (int x = 0; x < foto.Width; x++)
+                for (int y = 0; y < foto.Height; y++)
+                    foto.SetPixel(x, y, Color.FromArgb(zufall.Next(256), zufall.Next(256), zufall.Next(256)));
+            Assert.True(db.add_ergebnis_image("Foto gross", foto));
+            bild = (byte[])abfrage("SELECT Bild FROM " + db_name.ToLower() + ".ergebnis_img WHERE Beschreibung = @p0", "Foto gross");
+            Assert.True(bild.Length > 65535);
+            Assert.Equal(db.imageToByte(foto), bild);
         }
 
         [Fact]

@@ -197,13 +197,13 @@ namespace Pruefsystem_allg
             {
                 // anhand der alten Einheit
                 // Berechne den Wert in SI einheit
-                wert = double.Parse(get_SI_value_einheit(wert, einheit).Item1);
+                Tuple<String, String> si = get_SI_value_einheit(wert, einheit);
+                wert = double.Parse(si.Item1);
 
                 // Lösche den Präfix der alten Einheit
                 try
                 {
-                    if (einheit.Length == 2 && "mµnKMG".IndexOf(einheit[0]) >= 0)
-                        einheit = einheit[1].ToString();
+                    einheit = si.Item2;
                 }
                 catch
                 {

@@ -179,8 +179,7 @@ namespace Pruefsystem_allg
 
                 einheit = einheit[1].ToString();
             }
-            String wer = wert.ToString("0." + new string('#', 339));
-            return new Tuple<String,String>(wer, einheit);
+            return new Tuple<String,String>(wert.ToString("0." + new string('#', 339)), einheit);
         }
 
         // Prefix-Funktion
@@ -345,7 +344,7 @@ namespace Pruefsystem_allg
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show("Fehler in Funktion: " + MethodBase.GetCurrentMethod().Name.ToString() + ": " + "\n" + ex.Message, "Interner Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Fehler in Funktion: " + MethodBase.GetCurrentMethod().Name + ": " + "\n" + ex.Message, "Interner Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }

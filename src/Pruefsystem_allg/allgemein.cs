@@ -200,14 +200,7 @@ namespace Pruefsystem_allg
                 wert = double.Parse(si.Item1);
 
                 // Lösche den Präfix der alten Einheit
-                try
-                {
-                    einheit = si.Item2;
-                }
-                catch
-                {
-
-                }
+                einheit = si.Item2;
 
                 int potenz_exp = 0;
 
